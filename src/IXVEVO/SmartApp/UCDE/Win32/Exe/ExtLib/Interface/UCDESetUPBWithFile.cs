@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using System.IO;
+using System.Printing;
+using Microsoft.Samples.Printing.PrinterExtension.Types;
+using Microsoft.Samples.Printing.PrinterExtension;
+using IXVEVO.SmartApp.UCDE.Win32.Exe;
+
+namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
+{
+    class UCDESetUPBWithFile : IUCDEFunction
+    {
+        /// <summary>
+        /// Each PROPERTY element's text is a file path. The file's whole content is stored as a
+        /// user property string under the element's name attribute.
+        /// </summary>
+        public void Run(InterfaceArgument argument)
+        {
+            PropertiesArgument propetiesArg = (argument as PropertiesArgument);
+            CallingXMLArgument inArg = propetiesArg.InDataArg;
+            CallingXMLArgument outArg = propetiesArg.OutResultArg;
+            IPrinterExtensionContext context =
+                ((propetiesArg).ExtensionContext as PrinterExtensionContext);
+            try
+            {
+                XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());
+                string queueName = doc.Element("PARAM")?.Element("QUEUE")?.Value;
+                string curQueueName = context.Queue.Name;
+                // An empty or missing QUEUE skips the check; otherwise the name must match
+                // exactly.
+                if (!string.IsNullOrEmpty(queueName) && !string.Equals(queueName, curQueueName))
+                {
+                    throw new Exception("Queue name is different!");
+                }
+                // property
+                List<XElement> properties = doc.Element("PARAM").Element("PROPERTIES").Elements().ToList();
+                // Properties are written one by one, so a missing file or a missing name attribute
+                // stops the loop and leaves the earlier writes in place.
+                foreach (var node in properties)
+                {
+                    var propName = node.Attribute("name").Value;
+                    var filePath = node.Value;
+                    var propVal = File.ReadAllText(filePath);
+                    context.UserProperties.SetString(propName, propVal);
+                }
+
+                XElement outputDoc = new XElement("RESULT");
+                outputDoc.Add(new XElement("RETURN", "SUCCESS"));
+
+                AggregationModel.SetString(outArg.Name, outputDoc.ToString());
+            }
+            catch (Exception e)
+            {
+                // build result
+                XElement errDoc = new XElement("RESULT");
+                errDoc.Add(new XElement("RETURN", "FAIL"));
+                string code = "0x" + e.HResult.ToString("X");
+                errDoc.Add(new XElement("CODE", code));
+                errDoc.Add(new XElement("MESSAGE", e.Message));
+                AggregationModel.SetString(outArg.Name, errDoc.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System; 
+using System.IO; 
+using System.Printing;
+using System.Text;    
+using System.Xml.Linq;
+
+namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
+{
+    namespace Interface
+    {
+        class UCDEGetGlobalPC : IUCDEFunction
+        {
+            public void Run(InterfaceArgument argument)
+            {
+                PropertiesArgument arg = argument as PropertiesArgument;
+                CallingXMLArgument inData = arg.InDataArg;
+                CallingXMLArgument outResult = arg.OutResultArg;
+                
+                var context = arg.ExtensionContext as Microsoft.Samples.Printing.PrinterExtension.PrinterExtensionContext;
+                
+                try
+                {
+                    XDocument parseArg = XDocument.Parse(inData.XmlDocument.ToString());
+
+                    string queueName = parseArg.Element("PARAM")?.Element("QUEUE")?.Value;
+                    string queueName1 = context.Queue.Name;
+
+                    if (!string.IsNullOrEmpty(queueName) && !string.Equals(queueName, queueName1))
+                    {
+                        throw new Exception("Queue name is different!");
+                    }
+
+                    var localPrintServer = new LocalPrintServer();
+                    var printQueue = localPrintServer.GetPrintQueue(context.Queue.Name);
+                    var printTicket = printQueue.UserPrintTicket;
+                    var pc = new StreamReader(printQueue.GetPrintCapabilitiesAsXml(printTicket)).ReadToEnd();
+                    File.WriteAllText(parseArg.Element("PARAM").Element("PC").Value.ToString(), pc, Encoding.UTF8);
+
+                    XElement result = new XElement("RESULT");
+                    result.Add(new XElement("RETURN", "SUCCESS"));
+
+                    AggregationModel.SetString(outResult.Name, result.ToString());
+                }
+                catch (Exception e)
+                {
+                    XElement result = new XElement("RESULT");
+                    result.Add(new XElement("RETURN", "FAIL"));
+                    var m_ErrorCode = "0x" + e.HResult.ToString("X");
+                    result.Add(new XElement("CODE", m_ErrorCode));
+                    result.Add(new XElement("MESSAGE", e.Message));
+
+                    AggregationModel.SetString(outResult.Name, result.ToString());
+                }
+            }
+        }
+    }
+}
