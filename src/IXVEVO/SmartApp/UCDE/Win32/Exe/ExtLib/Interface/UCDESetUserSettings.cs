@@ -55,7 +55,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 // settings, and the validated ticket is what gets stored whatever the conflict
                 // status is.
                 ValidationResult vr = pQueue.MergeAndValidatePrintTicket(oldTicket, newTicket);
-                ValidationConflictStatus conflicts = vr.ConflictStatus;
+                ConflictStatus conflicts = vr.ConflictStatus;
                 pQueue.UserPrintTicket = vr.ValidatedPrintTicket;
                 pQueue.Commit();
                 XElement outputDoc = new XElement("RESULT");
