@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -227,5 +229,188 @@ namespace Microsoft.Samples.Printing.PrinterExtension
         }
 
         private event EventHandler<Types.PrinterQueueEventArgs> _onBidiResponseReceived;
+    }
+
+    public enum PrintPropertyBagType
+    {
+        QueueProperties,
+        DriverProperties,
+        UserProperties
+    }
+
+    /// <summary>
+    /// Enables the printer-extension events for a printer driver and raises OnPrinterQueuesEnumerated
+    /// when the library reports the driver's print queues.
+    /// </summary>
+    public class PrinterExtensionManager
+    {
+        private PrinterExtensionLib.PrinterExtensionManager _manager;
+
+        public event EventHandler<PrinterQueuesEnumeratedEventArgs> OnPrinterQueuesEnumerated;
+
+        public PrinterExtensionManager()
+        {
+            _manager = new PrinterExtensionLib.PrinterExtensionManager();
+            _manager.OnPrinterQueuesEnumerated += _manager_OnPrinterQueuesEnumerated;
+        }
+
+        public void EnableEvents(Guid printerDriverId)
+        {
+            _manager.EnableEvents(printerDriverId);
+        }
+
+        public void DisableEvents()
+        {
+            _manager.DisableEvents();
+        }
+
+        private void _manager_OnPrinterQueuesEnumerated(PrinterExtensionLib.IPrinterExtensionContext[] contexts)
+        {
+            if (OnPrinterQueuesEnumerated != null)
+            {
+                OnPrinterQueuesEnumerated.Invoke(this, new PrinterQueuesEnumeratedEventArgs(contexts));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Enumerates one PrinterExtensionContext for each print queue context that the library reported.
+    /// </summary>
+    public class PrinterQueuesEnumeratedEventArgs : EventArgs, IEnumerable<PrinterExtensionContext>
+    {
+        private PrinterExtensionLib.IPrinterExtensionContext[] _contexts;
+
+        public IEnumerator<PrinterExtensionContext> GetEnumerator()
+        {
+            foreach (var context in _contexts)
+            {
+                yield return new PrinterExtensionContext(context);
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        internal PrinterQueuesEnumeratedEventArgs(PrinterExtensionLib.IPrinterExtensionContext[] contexts)
+        {
+            _contexts = contexts;
+        }
+    }
+
+    public class PrinterExtensionContext : Types.IPrinterExtensionContext
+    {
+        private PrinterExtensionLib.IPrinterExtensionContext _context;
+
+        public Types.IPrinterQueue Queue
+        {
+            get { return new PrinterQueue(_context.PrinterQueue); }
+        }
+
+        public Types.IPrinterPropertyBag DriverProperties
+        {
+            get { return new PrinterPropertyBag(_context.DriverProperties, PrintPropertyBagType.DriverProperties); }
+        }
+
+        public Types.IPrinterPropertyBag UserProperties
+        {
+            get { return new PrinterPropertyBag(_context.UserProperties, PrintPropertyBagType.UserProperties); }
+        }
+
+        public PrinterExtensionLib.IPrinterExtensionContext RealContext
+        {
+            get { return _context; }
+        }
+
+        internal PrinterExtensionContext(PrinterExtensionLib.IPrinterExtensionContext context)
+        {
+            _context = context;
+        }
+    }
+
+    /// <summary>
+    /// A System.IO.Stream over the stream that the library hands out for a property.
+    /// </summary>
+    public class PrinterExtensionLibIStreamAdapter : Stream
+    {
+        private PrinterExtensionLib.IStream _stream;
+        private bool _canWrite;
+        private bool _canSeek;
+        private bool _canRead;
+
+        public PrinterExtensionLibIStreamAdapter(PrinterExtensionLib.IStream stream, bool canWrite, bool canSeek, bool canRead)
+        {
+            _stream = stream;
+            _canWrite = canWrite;
+            _canSeek = canSeek;
+            _canRead = canRead;
+        }
+
+        public override bool CanRead
+        {
+            get { return _canRead; }
+        }
+
+        public override bool CanSeek
+        {
+            get { return _canSeek; }
+        }
+
+        public override bool CanWrite
+        {
+            get { return _canWrite; }
+        }
+
+        public override long Length
+        {
+            get
+            {
+                long position = Position;
+                long length = Seek(0, SeekOrigin.End);
+                Seek(position, SeekOrigin.Begin);
+                return length;
+            }
+        }
+
+        public override long Position
+        {
+            get { return Seek(0, SeekOrigin.Current); }
+            set { Seek(value, SeekOrigin.Begin); }
+        }
+
+        public override void Flush()
+        {
+            // The library's stream stores each write as it comes.
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            byte[] data = new byte[count];
+            uint read;
+            _stream.Read(data, Convert.ToUInt32(count), out read);
+            Array.Copy(data, 0, buffer, offset, read);
+            return (int)read;
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            ulong position;
+            _stream.Seek(offset, (uint)origin, out position);
+            return (long)position;
+        }
+
+        public override void SetLength(long value)
+        {
+            _stream.SetSize(Convert.ToUInt64(value));
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            byte[] data = new byte[count];
+            Array.Copy(buffer, offset, data, 0, count);
+            uint written;
+            _stream.Write(data, Convert.ToUInt32(count), out written);
+        }
     }
 }

@@ -1,0 +1,9 @@
+namespace Microsoft.Samples.Printing.PrinterExtension.Types
+{
+    public interface IPrinterExtensionContext
+    {
+        IPrinterQueue Queue { get; }
+        IPrinterPropertyBag UserProperties { get; }
+        IPrinterPropertyBag DriverProperties { get; }
+    }
+}
