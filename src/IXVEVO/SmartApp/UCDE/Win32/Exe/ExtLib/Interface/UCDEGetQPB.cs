@@ -21,7 +21,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             IPrinterExtensionContext context =
                 (propetiesArg.ExtensionContext as PrinterExtensionContext);
             // This runs outside the try block, so a failure here produces no RESULT output.
-            PrinterPropertyBag printerPropertyBag= (context.Queue.GetProperties() as PrinterPropertyBag);
+            PrinterPropertyBag printerPropertyBag= (GetPropertyBag(context) as PrinterPropertyBag);
             try
             {
                 XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());
@@ -71,6 +71,14 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 errDoc.Add(new XElement("MESSAGE", e.Message));
                 AggregationModel.SetString(outArg.Name, errDoc.ToString());
             }
+        }
+
+        /// <summary>
+        /// The bag that the properties are read from: the queue's.
+        /// </summary>
+        protected virtual IPrinterPropertyBag GetPropertyBag(IPrinterExtensionContext context)
+        {
+            return context.Queue.GetProperties();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             [MarshalAs(UnmanagedType.LPTStr)]
             public String pMonitorName;
             [MarshalAs(UnmanagedType.LPTStr)]
-            public String pConfigFpDefaultDataTypeile;
+            public String pDefaultDataType;
         }
 
         private const int PRINTER_SERVER_ADMINISTRATOR = 0x00000001;
@@ -83,7 +83,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
         /// Opens the queue by name and reads its driver's DRIVER_INFO_3. If OpenPrinter fails, a
         /// default struct with all string fields null is returned.
         /// </summary>
-        private static DRIVER_INFO_3 GetPrinterDriverInfo3(string drvName)
+        internal static DRIVER_INFO_3 GetPrinterDriverInfo3(string drvName)
         {
             IntPtr hPrinter;
             DRIVER_INFO_3 info = new DRIVER_INFO_3();
