@@ -44,7 +44,15 @@ namespace Microsoft.Samples.Printing.PrinterExtension
             {
                 UInt32 length = 0;
                 IntPtr pData = Marshal.AllocCoTaskMem(IntPtr.Size);
-                _bag.GetBytes(propertyName, out length, pData);
+                try
+                {
+                    _bag.GetBytes(propertyName, out length, pData);
+                }
+                catch
+                {
+                    Marshal.FreeCoTaskMem(pData);
+                    throw;
+                }
                 byte[] rawData = new byte[length];
                 Marshal.Copy(Marshal.ReadIntPtr(pData), rawData, 0, (int)length);
                 // Free the CoTask memory that is allocated.

@@ -71,7 +71,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe
             {
                 if (arguments.Args[i] == "-t")
                 {
-                    callingType = (CallingTypeEnum)Enum.Parse(typeof(CallingTypeEnum), arguments.Args[i + 1].ToUpper());
+                    callingType = (CallingTypeEnum)Enum.Parse(typeof(CallingTypeEnum), arguments.Args[i + 1].ToUpperInvariant());
                     break;
                 }
             }

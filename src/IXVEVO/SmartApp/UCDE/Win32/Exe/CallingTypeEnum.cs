@@ -1,7 +1,7 @@
 namespace IXVEVO.SmartApp.UCDE.Win32.Exe
 {
     /// <summary>
-    /// The function that -t names; the names are in capitals, since -t is parsed with ToUpper().
+    /// The function that -t names; the names are in capitals, since -t is parsed with ToUpperInvariant().
     /// </summary>
     public enum CallingTypeEnum
     {

@@ -68,6 +68,8 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Concrete
         {
             bool isIDExist = false;
             driverID = "";
+            if (argument == null)
+                return isIDExist;
             var inputArg = (argument as PropertiesArgument).InDataArg;
             var doc = XDocument.Parse(inputArg.XmlDocument.ToString());
             XElement idElement = doc.Element("PARAM")?.Element("DRIVER_ID");

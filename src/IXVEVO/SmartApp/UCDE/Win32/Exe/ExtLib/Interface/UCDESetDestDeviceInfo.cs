@@ -87,51 +87,62 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
         {
             IntPtr hPrinter;
             DRIVER_INFO_3 info = new DRIVER_INFO_3();
+            // Reading the driver needs only use rights, so a standard user can open the queue.
             PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS()
             {
                 pDatatype = IntPtr.Zero,
                 pDevMode = IntPtr.Zero,
-                DesiredAccess = PRINTER_ALL_ACCESS
+                DesiredAccess = PRINTER_ACCESS_USE
             };
-            // OpenPrinter returns nonzero on success; the handle is only closed inside this
-            // branch, so it is never closed when opening fails.
+            // OpenPrinter returns nonzero on success; only an opened handle is closed.
             if (OpenPrinter(drvName, out hPrinter, ref defaults) != 0)
             {
-                uint neededSize = 0;
-                // The first call passes no buffer so that it fails and reports the needed size in
-                // neededSize; success here means the size query did not behave as expected.
-                if (GetPrinterDriver(hPrinter, null, 3, IntPtr.Zero, 0, ref neededSize) == true)
+                try
                 {
-                    throw new Exception("GetPrinterDriver should fail!");
+                    uint neededSize = 0;
+                    // The first call passes no buffer so that it fails and reports the needed size in
+                    // neededSize; success here means the size query did not behave as expected.
+                    if (GetPrinterDriver(hPrinter, null, 3, IntPtr.Zero, 0, ref neededSize) == true)
+                    {
+                        throw new Exception("GetPrinterDriver should fail!");
+                    }
+                    int errorCode = Marshal.GetLastWin32Error();
+                    const int ERROR_INSUFFICIENT_BUFFER = 122;
+                    // Any error other than an insufficient buffer is a real failure and is rethrown
+                    // with its Win32 code.
+                    if (errorCode != ERROR_INSUFFICIENT_BUFFER)
+                    {
+                        throw new System.ComponentModel.Win32Exception(errorCode);
+                    }
+                    // The buffer holds the struct plus the strings it points to, so it must be sized
+                    // from neededSize rather than from Marshal.SizeOf.
+                    IntPtr buffer = Marshal.AllocHGlobal((int)neededSize);
+                    try
+                    {
+                        if (GetPrinterDriver(hPrinter, null, 3, buffer, neededSize, ref neededSize))
+                        {
+                            Int64 dRet = 0;
+                            // The address is widened to Int64 on both bitnesses before the IntPtr is
+                            // rebuilt from it.
+                            if (Environment.Is64BitProcess)
+                                dRet = buffer.ToInt64();
+                            else
+                                dRet = buffer.ToInt32();
+                            Type type = typeof(DRIVER_INFO_3);
+                            // The struct's strings are copied into managed memory here, so the buffer
+                            // can be freed afterwards.
+                            info = (DRIVER_INFO_3)Marshal.PtrToStructure(new IntPtr(dRet), type);
+                        }
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
                 }
-                int errorCode = Marshal.GetLastWin32Error();
-                const int ERROR_INSUFFICIENT_BUFFER = 122;
-                // Any error other than an insufficient buffer is a real failure and is rethrown
-                // with its Win32 code.
-                if (errorCode != ERROR_INSUFFICIENT_BUFFER)
+                finally
                 {
-                    throw new System.ComponentModel.Win32Exception(errorCode);
+                    ClosePrinter(hPrinter);
                 }
-                // The buffer holds the struct plus the strings it points to, so it must be sized
-                // from neededSize rather than from Marshal.SizeOf.
-                IntPtr buffer = Marshal.AllocHGlobal((int)neededSize);
-                if (GetPrinterDriver(hPrinter, null, 3, buffer, neededSize, ref neededSize))
-                {
-                    Int64 dRet = 0;
-                    // The address is widened to Int64 on both bitnesses before the IntPtr is
-                    // rebuilt from it.
-                    if (Environment.Is64BitProcess)
-                        dRet = buffer.ToInt64();
-                    else
-                        dRet = buffer.ToInt32();
-                    Type type = typeof(DRIVER_INFO_3);
-                    // The struct's strings are copied into managed memory here, so the buffer can
-                    // be freed on the next line.
-                    info = (DRIVER_INFO_3)Marshal.PtrToStructure(new IntPtr(dRet), type);
-                    Marshal.FreeHGlobal(buffer);
-                }
-                // An exception thrown by the calls above skips ClosePrinter and FreeHGlobal.
-                ClosePrinter(hPrinter);
             }
             return info;
         }
@@ -199,10 +210,12 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 // Get driver names
                 var driverInfo = GetPrinterDriverInfo3(context.Queue.Name);
                 string installPath = string.Empty;
-                // The extension library is loaded from the folder of the driver's data file. With
-                // no data file, installPath is empty and the DLL is resolved from a relative path.
+                // The extension library is loaded from the folder of the driver's data file only.
+                // Without a full folder the DLL would be resolved from the current directory.
                 if (!string.IsNullOrEmpty(driverInfo.pDataFile))
                     installPath = Path.GetDirectoryName(driverInfo.pDataFile);
+                if (!Path.IsPathRooted(installPath))
+                    throw new FileNotFoundException("Driver install path is not found!");
 
                 Assembly assembly = System.Reflection.Assembly.LoadFrom(Path.Combine(installPath, "IXVEVO.OneDriver.ClientInterfaceExtLib.dll"));
                 var type = assembly.GetType("IXVEVO.SUPD.V4.Ext.Lib.SUPDExtensionInteroper");
