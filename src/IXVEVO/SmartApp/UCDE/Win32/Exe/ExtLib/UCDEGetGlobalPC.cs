@@ -23,9 +23,9 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                     XDocument parseArg = XDocument.Parse(inData.XmlDocument.ToString());
 
                     string queueName = parseArg.Element("PARAM")?.Element("QUEUE")?.Value;
-                    string queueName1 = context.Queue.Name;
+                    string curQueueName = context.Queue.Name;
 
-                    if (!string.IsNullOrEmpty(queueName) && !string.Equals(queueName, queueName1))
+                    if (!string.IsNullOrEmpty(queueName) && !string.Equals(queueName, curQueueName))
                     {
                         throw new Exception("Queue name is different!");
                     }
@@ -45,8 +45,8 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                 {
                     XElement result = new XElement("RESULT");
                     result.Add(new XElement("RETURN", "FAIL"));
-                    var m_ErrorCode = "0x" + e.HResult.ToString("X");
-                    result.Add(new XElement("CODE", m_ErrorCode));
+                    var code = "0x" + e.HResult.ToString("X");
+                    result.Add(new XElement("CODE", code));
                     result.Add(new XElement("MESSAGE", e.Message));
 
                     AggregationModel.SetString(outResult.Name, result.ToString());

@@ -51,7 +51,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             IntPtr pDriverInfo,
             uint cdBuf,
             ref uint pcbNeeded,
-            ref uint pcRetruned);
+            ref uint pcReturned);
 
         [StructLayout(LayoutKind.Sequential)]
         private struct PRINTER_DEFAULTS
@@ -154,12 +154,12 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
         /// </summary>
         public void Run(InterfaceArgument argument)
         {
-            PropertiesArgument propetiesArg = (argument as PropertiesArgument);
-            CallingXMLArgument inArg = propetiesArg.InDataArg;
-            CallingXMLArgument outArg = propetiesArg.OutResultArg;
+            PropertiesArgument propertiesArg = (argument as PropertiesArgument);
+            CallingXMLArgument inArg = propertiesArg.InDataArg;
+            CallingXMLArgument outArg = propertiesArg.OutResultArg;
 
             PrinterExtensionContext context =
-                (propetiesArg.ExtensionContext as PrinterExtensionContext);
+                (propertiesArg.ExtensionContext as PrinterExtensionContext);
             try
             {
                 XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());
@@ -221,12 +221,12 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 var type = assembly.GetType("IXVEVO.SUPD.V4.Ext.Lib.SUPDExtensionInteroper");
                 // A missing method leaves isSuccess false and reports failure rather than
                 // throwing; a missing type throws when GetMethod is called on null.
-                var medthod= type.GetMethod("CachePrintCapabilities");
+                var method= type.GetMethod("CachePrintCapabilities");
                 bool isSuccess = false;
-                if (medthod != null)
+                if (method != null)
                 {
                     // Static invoke; the method must return a bool or the cast throws.
-                    isSuccess = (bool)medthod.Invoke(null, new object[] { jsonDeviceCapsContent, devicePropertyBagContent, context.RealContext.UserProperties, xmlPrinterCapabilities });
+                    isSuccess = (bool)method.Invoke(null, new object[] { jsonDeviceCapsContent, devicePropertyBagContent, context.RealContext.UserProperties, xmlPrinterCapabilities });
                 }
 
                 if (isSuccess)

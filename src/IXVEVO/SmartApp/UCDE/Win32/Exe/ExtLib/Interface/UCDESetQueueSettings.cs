@@ -17,11 +17,11 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
         /// </summary>
         public void Run(InterfaceArgument argument)
         {
-            PropertiesArgument propetiesArg = (argument as PropertiesArgument);
-            CallingXMLArgument inArg = propetiesArg.InDataArg;
-            CallingXMLArgument outArg = propetiesArg.OutResultArg;
+            PropertiesArgument propertiesArg = (argument as PropertiesArgument);
+            CallingXMLArgument inArg = propertiesArg.InDataArg;
+            CallingXMLArgument outArg = propertiesArg.OutResultArg;
             IPrinterExtensionContext context =
-                (propetiesArg.ExtensionContext as PrinterExtensionContext);
+                (propertiesArg.ExtensionContext as PrinterExtensionContext);
             try
             {
                 XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());
