@@ -16,7 +16,7 @@ namespace IXVEVO.SmartApp.UCDE.Common
 
         public static byte[] StringToByte(string value)
         {
-            return value.StringToBytes<byte>();
+            return value.StringToBytes();
         }
 
         public void OpenSharedMemory(string key, long size)

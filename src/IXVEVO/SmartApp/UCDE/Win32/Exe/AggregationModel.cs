@@ -173,7 +173,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe
 
         public void SetPrinterInformation(Microsoft.Samples.Printing.PrinterExtension.Types.IPrinterExtensionContext p)
         {
-            _ExtensionContext = (Microsoft.Samples.Printing.PrinterExtension.PrinterExtensionContext)p;
+            _ExtensionContext = p;
         }
 
         public CallingXMLArgument InDataArg
@@ -232,7 +232,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe
             return Encoding.UTF8.GetString(strByte);
         }
 
-        public static byte[] StringToBytes<T>(this string value)
+        public static byte[] StringToBytes(this string value)
         {
             return Encoding.UTF8.GetBytes(value);
         }

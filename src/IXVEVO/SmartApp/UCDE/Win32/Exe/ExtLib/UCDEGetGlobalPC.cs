@@ -16,7 +16,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                 CallingXMLArgument inData = arg.InDataArg;
                 CallingXMLArgument outResult = arg.OutResultArg;
                 
-                var context = arg.ExtensionContext as Microsoft.Samples.Printing.PrinterExtension.PrinterExtensionContext;
+                var context = arg.ExtensionContext;
                 
                 try
                 {
@@ -34,7 +34,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                     var printQueue = localPrintServer.GetPrintQueue(context.Queue.Name);
                     var printTicket = printQueue.UserPrintTicket;
                     var pc = new StreamReader(printQueue.GetPrintCapabilitiesAsXml(printTicket)).ReadToEnd();
-                    File.WriteAllText(parseArg.Element("PARAM").Element("PC").Value.ToString(), pc, Encoding.UTF8);
+                    File.WriteAllText(parseArg.Element("PARAM").Element("PC").Value, pc, Encoding.UTF8);
 
                     XElement result = new XElement("RESULT");
                     result.Add(new XElement("RETURN", "SUCCESS"));

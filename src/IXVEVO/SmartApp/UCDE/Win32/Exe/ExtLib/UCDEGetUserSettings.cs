@@ -15,7 +15,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                 CallingXMLArgument inData = arg.InDataArg;
                 CallingXMLArgument outResult = arg.OutResultArg;
                 
-                Microsoft.Samples.Printing.PrinterExtension.Types.IPrinterExtensionContext context = arg.ExtensionContext as Microsoft.Samples.Printing.PrinterExtension.PrinterExtensionContext;
+                Microsoft.Samples.Printing.PrinterExtension.Types.IPrinterExtensionContext context = arg.ExtensionContext;
 
                 try
                 {
@@ -34,7 +34,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib
                         throw new Exception("Queue name is different!");
                     }
 
-                    File.WriteAllText(parseArg.Element("PARAM").Element("PT").Value.ToString(), pt);
+                    File.WriteAllText(parseArg.Element("PARAM").Element("PT").Value, pt);
 
                     XElement result = new XElement("RESULT");
                     result.Add(new XElement("RETURN", "SUCCESS"));

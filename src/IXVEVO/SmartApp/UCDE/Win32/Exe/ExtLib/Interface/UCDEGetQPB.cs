@@ -18,10 +18,9 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             PropertiesArgument propertiesArg = (argument as PropertiesArgument);
             CallingXMLArgument inArg = propertiesArg.InDataArg;
             CallingXMLArgument outArg = propertiesArg.OutResultArg;
-            IPrinterExtensionContext context =
-                (propertiesArg.ExtensionContext as PrinterExtensionContext);
+            IPrinterExtensionContext context = propertiesArg.ExtensionContext;
             // This runs outside the try block, so a failure here produces no RESULT output.
-            PrinterPropertyBag printerPropertyBag= (GetPropertyBag(context) as PrinterPropertyBag);
+            IPrinterPropertyBag printerPropertyBag = GetPropertyBag(context);
             try
             {
                 XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());

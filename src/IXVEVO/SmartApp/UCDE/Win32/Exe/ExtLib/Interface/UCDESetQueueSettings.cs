@@ -20,8 +20,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             PropertiesArgument propertiesArg = (argument as PropertiesArgument);
             CallingXMLArgument inArg = propertiesArg.InDataArg;
             CallingXMLArgument outArg = propertiesArg.OutResultArg;
-            IPrinterExtensionContext context =
-                (propertiesArg.ExtensionContext as PrinterExtensionContext);
+            IPrinterExtensionContext context = propertiesArg.ExtensionContext;
             try
             {
                 XDocument doc = XDocument.Parse(inArg.XmlDocument.ToString());

@@ -19,8 +19,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
             PropertiesArgument propertiesArg = (argument as PropertiesArgument);
             CallingXMLArgument inArg = propertiesArg.InDataArg;
             CallingXMLArgument outArg = propertiesArg.OutResultArg;
-            IPrinterExtensionContext context =
-                (propertiesArg.ExtensionContext as PrinterExtensionContext);
+            IPrinterExtensionContext context = propertiesArg.ExtensionContext;
             try
             {
                 PrintServer pServer = new LocalPrintServer();
@@ -40,7 +39,7 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 {
                     throw new Exception("Queue name is different!");
                 }
-                var ptPath = doc.Element("PARAM").Element("PT").Value.ToString();
+                var ptPath = doc.Element("PARAM").Element("PT").Value;
                 string userPT = System.IO.File.ReadAllText(ptPath);
                 defaultPT.LoadXml(userPT);
                 // The ticket is re-serialized to a stream because the PrintTicket constructor
@@ -55,7 +54,6 @@ namespace IXVEVO.SmartApp.UCDE.Win32.Exe.ExtLib.Interface
                 // settings, and the validated ticket is what gets stored whatever the conflict
                 // status is.
                 ValidationResult vr = pQueue.MergeAndValidatePrintTicket(oldTicket, newTicket);
-                ConflictStatus conflicts = vr.ConflictStatus;
                 pQueue.UserPrintTicket = vr.ValidatedPrintTicket;
                 pQueue.Commit();
                 XElement outputDoc = new XElement("RESULT");
